@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Specialized;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text.RegularExpressions;
+using Microsoft.SqlServer.Management.Common;
+using Microsoft.SqlServer.Management.Smo;
+
+
+
+namespace ExecuteAll
+{
+	public class oSQL
+	{
+
+        private SqlConnection _connection= new SqlConnection();
+		private SqlCommand _command;
+
+        public string ConnectionString { get; set; }
+        public string ServerName { get; set; }
+        public string DatabaseName { get; set; }
+        public string User { get; set; }
+        public string Password { get; set; }
+        public string Port { get; set; }
+
+
+
+		public string ExecuteNonQueryEx(string sqlStatement)
+		{
+            string returnValue;
+            string sError = "";
+			string strsql = sqlStatement;
+			_connection.ConnectionString = ConnectionString;
+
+
+
+			string strReg = @"([/*][*]).*([*][/])";
+			strsql = Regex.Replace(strsql.Trim(), strReg, "");
+
+			strReg = @"^go";
+
+			strsql = Regex.Replace(strsql.Trim(), strReg, "GO", RegexOptions.Multiline);
+
+			strReg = "^GO";
+
+			string[] sqlarry = Regex.Split(strsql, strReg, RegexOptions.Multiline);
+
+			StringCollection strCollection = new StringCollection();
+			string s = "";
+            if(ExecuteNonQuery(sqlStatement)!="")
+            {
+                foreach (string ss in sqlarry)
+                {
+                    if (ss.Trim().Length > 0)
+                    {
+                        s = ss.Trim();
+
+                        try
+                        {
+                            returnValue = ExecuteNonQuery(s);
+                            if (returnValue != "")
+                            {
+                                _command = new SqlCommand();
+                                _command.CommandText = s;
+                                _command.Connection = _connection;
+                                _connection.Open();
+                                _command.CommandType = CommandType.Text;
+                                _command.ExecuteNonQuery();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            sError = sError + ex.Message + "\n\r";
+                        }
+                        finally
+                        {
+                            //close the connection
+                            if (_connection.State == ConnectionState.Open)
+                            {
+                                _connection.Close();
+                            }
+                        }
+                    }
+                }
+            }
+            _connection.Close();
+            return sError;
+        }
+
+
+			
+
+
+
+
+		public string ExecuteNonQuery(string sqlStatement)
+        {
+            string returnvalue = "";
+            try
+            {
+                using (SqlConnection scon = new SqlConnection(ConnectionString))
+                {
+                    ServerConnection sCon =
+                            new ServerConnection(ServerName, User, Password);
+                    sCon.DatabaseName = DatabaseName;
+
+                    Server sServer = new Server(sCon);
+
+                    sServer.ConnectionContext.ExecuteNonQuery(sqlStatement);
+                }
+            }
+            catch (SmoException err)
+            {
+                returnvalue = (err.InnerException != null ? err.InnerException.Message : err.Message).ToString();
+            }
+            catch (Exception er)
+            {
+                returnvalue = (er.InnerException != null ? er.InnerException.Message : er.Message).ToString();
+            }
+            return returnvalue;
+        }
+
+        public bool isAbleToConnect()
+        {
+            bool isvalid = false;
+            if(ConnectionString!="")
+            try
+            {
+                _connection.ConnectionString = ConnectionString;
+                _connection.Open();
+                _connection.Close();
+                isvalid = true;
+            }
+            catch (Exception)
+            {
+                isvalid = false;
+            }
+            return isvalid;
+        }
+    }
+
+
+}
