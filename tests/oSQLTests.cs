@@ -1,0 +1,50 @@
+// Tests of oSQL's three jobs against stubs/sqlserver.py on 127.0.0.1,14330 (see README.md).
+using System;
+using Xunit;
+
+namespace ExecuteAll
+{
+    public class oSQLTests
+    {
+        private static readonly string Database = "test" + Guid.NewGuid().ToString("N");
+
+        private static oSQL Connect(string password)
+        {
+            oSQL sql = new oSQL();
+            sql.ServerName = "127.0.0.1,14330";
+            sql.DatabaseName = Database;
+            sql.User = "sa";
+            sql.Password = password;
+            sql.ConnectionString = $"Server=127.0.0.1,14330;Database={Database};User Id=sa;Password={password}";
+            return sql;
+        }
+
+        [Fact]
+        public void IsAbleToConnect()
+        {
+            Assert.True(Connect("Secret1").isAbleToConnect());
+            Assert.False(Connect("wrong").isAbleToConnect());
+            oSQL sql = Connect("Secret1");
+            sql.ConnectionString = "";
+            Assert.False(sql.isAbleToConnect());
+        }
+
+        [Fact]
+        public void ExecuteNonQuery()
+        {
+            oSQL sql = Connect("Secret1");
+            Assert.Equal("", sql.ExecuteNonQuery("CREATE TABLE people (name text)\nGO\nINSERT INTO people VALUES ('Ann')"));
+            Assert.Equal("table people already exists", sql.ExecuteNonQuery("CREATE TABLE people (name text)"));
+            Assert.Equal("Login failed for user 'sa'.", Connect("wrong").ExecuteNonQuery("SELECT 1"));
+        }
+
+        [Fact]
+        public void ExecuteNonQueryEx()
+        {
+            oSQL sql = Connect("Secret1");
+            Assert.Equal("", sql.ExecuteNonQueryEx("/* orders */ CREATE TABLE orders (id int)\ngo\nINSERT INTO orders VALUES (1)"));
+            Assert.Equal("table items already exists\n\rno such table: missing\n\r",
+                sql.ExecuteNonQueryEx("CREATE TABLE items (id int)\ngo\nINSERT INTO missing VALUES (1)"));
+        }
+    }
+}
