@@ -34,14 +34,14 @@ namespace ExecuteAll
 
 
 
-			string strReg = @"([/*][*]).*([*][/])";
+			string strReg = @"([/*][*]).*?([*][/])";
 			strsql = Regex.Replace(strsql.Trim(), strReg, "");
 
-			strReg = @"^go";
+			strReg = @"^go\b";
 
 			strsql = Regex.Replace(strsql.Trim(), strReg, "GO", RegexOptions.Multiline);
 
-			strReg = "^GO";
+			strReg = @"^GO\b";
 
 			string[] sqlarry = Regex.Split(strsql, strReg, RegexOptions.Multiline);
 
@@ -60,12 +60,7 @@ namespace ExecuteAll
                             returnValue = ExecuteNonQuery(s);
                             if (returnValue != "")
                             {
-                                _command = new SqlCommand();
-                                _command.CommandText = s;
-                                _command.Connection = _connection;
-                                _connection.Open();
-                                _command.CommandType = CommandType.Text;
-                                _command.ExecuteNonQuery();
+                                sError = sError + returnValue + "\n\r";
                             }
                         }
                         catch (Exception ex)

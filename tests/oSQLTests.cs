@@ -42,9 +42,9 @@ namespace ExecuteAll
         public void ExecuteNonQueryEx()
         {
             oSQL sql = Connect("Secret1");
-            Assert.Equal("", sql.ExecuteNonQueryEx("/* orders */ CREATE TABLE orders (id int)\ngo\nINSERT INTO orders VALUES (1)"));
-            Assert.Equal("table items already exists\n\rno such table: missing\n\r",
-                sql.ExecuteNonQueryEx("CREATE TABLE items (id int)\ngo\nINSERT INTO missing VALUES (1)"));
+            Assert.Equal("", sql.ExecuteNonQueryEx("/* goods */ CREATE TABLE goods (id int UNIQUE)\ngo\nINSERT INTO goods VALUES (1)"));
+            Assert.Equal("no such table: missing\n\rno such table: missing\n\r", sql.ExecuteNonQueryEx(
+                "INSERT INTO missing VALUES (1)\ngo\nINSERT INTO\ngoods VALUES (2); /* then */ INSERT INTO missing VALUES (1) /* fails */"));
         }
     }
 }
