@@ -14,7 +14,6 @@ namespace ExecuteAll
 	{
 
         private SqlConnection _connection= new SqlConnection();
-		private SqlCommand _command;
 
         public string ConnectionString { get; set; }
         public string ServerName { get; set; }
