@@ -42,21 +42,21 @@ namespace ExecuteAll
 
 			strReg = @"^GO\b";
 
-			string[] sqlarry = Regex.Split(strsql, strReg, RegexOptions.Multiline);
+			string[] batches = Regex.Split(strsql, strReg, RegexOptions.Multiline);
 
 			StringCollection strCollection = new StringCollection();
-			string s = "";
+			string statement = "";
             if(ExecuteNonQuery(sqlStatement)!="")
             {
-                foreach (string ss in sqlarry)
+                foreach (string batch in batches)
                 {
-                    if (ss.Trim().Length > 0)
+                    if (batch.Trim().Length > 0)
                     {
-                        s = ss.Trim();
+                        statement = batch.Trim();
 
                         try
                         {
-                            returnValue = ExecuteNonQuery(s);
+                            returnValue = ExecuteNonQuery(statement);
                             if (returnValue != "")
                             {
                                 sError = sError + returnValue + "\n\r";
