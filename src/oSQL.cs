@@ -94,13 +94,13 @@ namespace ExecuteAll
             {
                 using (SqlConnection scon = new SqlConnection(ConnectionString))
                 {
-                    ServerConnection sCon =
+                    ServerConnection serverConnection =
                             new ServerConnection(ServerName, User, Password);
-                    sCon.DatabaseName = DatabaseName;
+                    serverConnection.DatabaseName = DatabaseName;
 
-                    Server sServer = new Server(sCon);
+                    Server server = new Server(serverConnection);
 
-                    sServer.ConnectionContext.ExecuteNonQuery(sqlStatement);
+                    server.ConnectionContext.ExecuteNonQuery(sqlStatement);
                 }
             }
             catch (SmoException err)
