@@ -44,7 +44,6 @@ namespace ExecuteAll
 
 			string[] batches = Regex.Split(strsql, strReg, RegexOptions.Multiline);
 
-			StringCollection strCollection = new StringCollection();
 			string statement = "";
             if(ExecuteNonQuery(sqlStatement)!="")
             {
